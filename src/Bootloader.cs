@@ -15,7 +15,7 @@ namespace ControlPro
     /// Talks to one device found by the fixed VID/PID pair below. Every request needs a receive
     /// worker started first, because sendReceive waits until that worker sets recMsgCount.
     /// </summary>
-    class Bootloader
+    public class Bootloader
     {
         private const String btldrVid = "vid_1234";
         private const String btldrPid = "pid_0006";
@@ -281,9 +281,9 @@ namespace ControlPro
             byte[] decryptedData = new byte[62];
             // Rewinds before and after reading, so a later update still starts at byte 0.
             fileStream.Seek(0, SeekOrigin.Begin);
-            int length = UpdateDevice.getNextLine(fileStream, dataArray);
+            int length = getNextLine(fileStream, dataArray);
 
-            UpdateDevice.decryptLine(dataArray);
+            decryptLine(dataArray);
             fileStream.Seek(0, SeekOrigin.Begin);
             // Check for info descriptor
             if (dataArray[0] == '%')  // Yes, we have an info descriptor

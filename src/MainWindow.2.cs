@@ -216,7 +216,7 @@ namespace ControlPro
 
                         // The binder covers the same 32 boxes, in the same order, that were filled
                         // above. It is only set up when the radio-function URL check passes.
-                        ControlPro.MainWindow.ComboBoxBinder binder = new ControlPro.MainWindow.ComboBoxBinder();
+                        ControlPro.ComboBoxBinder binder = new ControlPro.ComboBoxBinder();
                         binder.Add(new System.Windows.Controls.ComboBox[] {
                             this.configure5ComboBox1,
                             this.configure5ComboBox2,

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Web.Script.Serialization;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Media;
-using ControlPro.Lib;
 using ControlPro;
 using System.Windows.Documents;
 

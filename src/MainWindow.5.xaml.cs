@@ -16,10 +16,8 @@ using System.Net.Sockets;
 using Microsoft.Win32;
 using SwiProLib;
 using System.Web;
-using ControlProGenericPopUp;
 using System.Windows.Resources;
 using Microsoft.CSharp.RuntimeBinder;
-using BindingExtensions;
 using System.Windows.Media.Effects;
 
  

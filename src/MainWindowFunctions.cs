@@ -352,8 +352,8 @@ namespace ControlPro
             byte[] line0 = new byte[62];
             byte[] line1 = new byte[62];
             fileData.Seek(0, SeekOrigin.Begin);
-            int tLength = GetNextLine(fileData, dataArray);
-            decryptLine(dataArray);
+            int tLength = Bootloader.getNextLine(fileData, dataArray);
+            Bootloader.decryptLine(dataArray);
             fileData.Seek(0, SeekOrigin.Begin);
             // Only a header whose decoded first byte matches the marker is parsed; otherwise the
             // method returns null.

@@ -585,7 +585,7 @@ namespace ControlPro {
                     byte radioConfig = Convert.ToByte(webRadioDIP);
 
                     SwiCpx.StartBackgroundWorkerThread();
-                    SwiCpx.USB_getCurrentDipSwitches(out vehDIP, out radioDIP);
+                    SwiCpx.USB_getCurrentDipSwitches(ref vehDIP, ref radioDIP);
 
                     // 255 means all eight vehicle switch bits read as set. Any other reading stops
                     // programming before either configuration is written. The radio switches read

@@ -1,0 +1,9 @@
+namespace ControlPro
+{
+    /// <summary>
+    /// Bootloader only creates it.
+    /// </summary>
+    class BootloaderUpdateDevice
+    {
+    }
+}
