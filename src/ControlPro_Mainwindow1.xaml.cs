@@ -110,6 +110,7 @@ namespace ControlPro
         private string finalflag = "";
 
         public bool isDordevia = false;
+        public bool isAutoleads = false;
         public string AppLanguage = "";
         public bool universalRoute = false;
 

@@ -131,7 +131,7 @@ namespace ControlPro
     	/// Both tables use the same layout: byte 0 holds a count and bytes 1 to 15 hold one slot
     	/// each, with 0xFE for a slot without a function and 0xFF for a slot past the last button.
     	/// </summary>
-    	private void RemappingToSend(SortedDictionary<int, string> comboboxDict, byte[] functionTable, byte[] pressTable){
+    	private void RemappingToSend(SortedDictionary<int, string> comboboxDict, ref byte[] functionTable, ref byte[] pressTable){
 
 			//reinitialize the table to ensure its fresh
 			functionTable = new byte[16];
