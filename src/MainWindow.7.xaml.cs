@@ -645,7 +645,7 @@ namespace ControlPro
                                     catch (Exception exception)
                                     {
                                         FM = "FAIL";
-                                        Directory.Delete(directory, true);
+                                        Directory.Delete(firmwareDir, true);
 
                                     }
                                 }
