@@ -311,6 +311,8 @@ namespace ControlPro
         {
             // 65 bytes are allocated, but ReceiveThread fills only the first 64.
             this.recMsgBuf = new byte[65];
+            // Reset before the worker starts, so sendReceive waits for this exchange's reply.
+            this.recMsgCount = 0;
 
             bgWorker = new BackgroundWorker();  
             bgWorker.DoWork += new DoWorkEventHandler(ReceiveThread);

@@ -1,30 +1,22 @@
-// Stand-in for SwiProLib, the unit's own library, whose protocol cannot be had. It holds one unit
-// in memory, attached, so that ControlPro's device paths run against it; only the members that
-// ControlPro calls are here, and what is written is what is read back.
-// Starting state: vehicle switches 255 and radio switches 0, nothing stored (vehicle config 255,
-// radio config 0, remap tables 0xFF, empty user memory), which ControlPro reads as a unit set for
-// programming by computer. The product name is the Device1 text of ControlPro's dictionaries.
-// JumpToBootloader detaches it, as a real unit leaves app mode.
+// Stand-in for SwiProLib, the unit's own library, whose protocol cannot be had. Every SwiPro talks
+// to the one unit held in memory (Unit.cs), attached, so that ControlPro's device paths run
+// against it; only the members that ControlPro calls are here, and what is written is what is
+// read back.
+// Starting state: app mode, vehicle switches 255 and radio switches 0x0F (the radio setting is
+// stored on the unit), nothing stored (vehicle config 255, radio config 0, remap tables 0xFF,
+// empty user memory), which ControlPro reads as a unit set for programming by computer. The
+// product name is the Device1 text of ControlPro's dictionaries. JumpToBootloader puts the unit in
+// bootloader mode, where only its USB_HID1 bootloader face answers, until it runs a firmware image.
 using System;
-using System.Linq;
 using System.Text;
 
 namespace SwiProLib
 {
     public class SwiPro
     {
-        private bool connected = true;
-        private byte vehicleSwitches = 255;
-        private byte radioSwitches = 0;
-        private byte vehicleConfig = 255;
-        private byte radioConfig = 0;
-        private byte[] remapFunctions = Enumerable.Repeat((byte)0xFF, 16).ToArray();
-        private byte[] remapPresses = Enumerable.Repeat((byte)0xFF, 16).ToArray();
-        private byte[] userMemory = new byte[0];
-
         public bool isConnected()
         {
-            return connected;
+            return Unit.appMode;
         }
 
         public void deviceChange()
@@ -37,18 +29,18 @@ namespace SwiProLib
 
         public void USB_getCurrentDipSwitches(ref byte vehicle, ref byte radio)
         {
-            vehicle = vehicleSwitches;
-            radio = radioSwitches;
+            vehicle = Unit.vehicleSwitches;
+            radio = Unit.radioSwitches;
         }
 
         public byte UMS_getVehicleConfig()
         {
-            return vehicleConfig;
+            return Unit.vehicleConfig;
         }
 
         public byte UMS_getRadioConfig()
         {
-            return radioConfig;
+            return Unit.radioConfig;
         }
 
         /// <summary>
@@ -56,31 +48,31 @@ namespace SwiProLib
         /// </summary>
         public byte UMS_setVehicleConfig(byte config)
         {
-            vehicleConfig = config;
+            Unit.vehicleConfig = config;
             return 1;
         }
 
         public byte UMS_setRadioConfig(byte config)
         {
-            radioConfig = config;
+            Unit.radioConfig = config;
             return 1;
         }
 
         public void AMS_getRemapTable(ref byte[] functions, ref byte[] presses)
         {
-            Array.Copy(remapFunctions, functions, 16);
-            Array.Copy(remapPresses, presses, 16);
+            Array.Copy(Unit.remapFunctions, functions, 16);
+            Array.Copy(Unit.remapPresses, presses, 16);
         }
 
         public void AMS_setRemapTable(ref byte[] functions, ref byte[] presses)
         {
-            Array.Copy(functions, remapFunctions, 16);
-            Array.Copy(presses, remapPresses, 16);
+            Array.Copy(functions, Unit.remapFunctions, 16);
+            Array.Copy(presses, Unit.remapPresses, 16);
         }
 
         public string getUserMemory()
         {
-            return Encoding.ASCII.GetString(userMemory);
+            return Encoding.ASCII.GetString(Unit.userMemory);
         }
 
         /// <summary>
@@ -88,28 +80,28 @@ namespace SwiProLib
         /// </summary>
         public byte SetUserMemory(byte[] data)
         {
-            userMemory = (byte[])data.Clone();
+            Unit.userMemory = (byte[])data.Clone();
             return 0;
         }
 
         public string getProductName()
         {
-            return "CP2";
+            return Unit.productName;
         }
 
         public string getProductVersion()
         {
-            return "1.0";
+            return Unit.productVersion;
         }
 
         public string[] getBootloaderVersions()
         {
-            return new string[] { "1", "1.0" };
+            return new string[] { Unit.bootloaderVersion.ToString(), Unit.bootloaderMajor + "." + Unit.bootloaderMinor };
         }
 
         public void JumpToBootloader()
         {
-            connected = false;
+            Unit.appMode = false;
         }
 
         /// <summary>

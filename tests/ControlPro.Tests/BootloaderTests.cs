@@ -1,8 +1,10 @@
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using ControlPro;
+using SwiProLib;
 using Xunit;
 
 namespace ControlPro.Tests
@@ -35,6 +37,26 @@ namespace ControlPro.Tests
             MemoryStream file = new MemoryStream(CodedLine("flash data"));
 
             Assert.Null(new Bootloader().getFileInfo(file));
+        }
+
+        [Fact]
+        public void UpdateFlashesAFirmwareFileAndRunDeviceBringsTheUnitBackWithItsVersion()
+        {
+            SwiPro unit = new SwiPro();
+            unit.JumpToBootloader();
+            Bootloader bootloader = new Bootloader();
+            // updateDevice opens the file and hands on to update and to the completion handler,
+            // which sets a MainWindow field that a test cannot load; the file is set as it does.
+            MemoryStream file = new MemoryStream(CodedLine("%CP2,1.5,2,0,7").Concat(CodedLine("flash data 1")).Concat(CodedLine("flash data 2")).ToArray());
+            typeof(Bootloader).GetField("fileStream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bootloader, file);
+
+            bootloader.update(new BackgroundWorker { WorkerReportsProgress = true }, new DoWorkEventArgs(0));
+            Assert.Equal(0, bootloader.getLastError());
+
+            bootloader.runDevice(0);
+            Assert.True(unit.isConnected());
+            Assert.Equal("1.5", unit.getProductVersion());
+            Assert.False(bootloader.isDeviceConnected());
         }
 
         [Fact]
