@@ -56,6 +56,7 @@ namespace ControlPro
                     // If this conversion throws, the catch below swallows the exception, and the
                     // screen stays with every switch up.
                     int radioDipValue = Convert.ToInt32(webRadioDIP);
+                    radioDIP = Convert.ToByte(radioDipValue);
                     // Bit n is tested with mask 1 << (n-1). Only bits 1 to 4 move a switch, onto
                     // buttons 9 to 12. For example, a value of 5 sets bits 1 and 3, so buttons 9
                     // and 11 show down. Bits 5 to 8 are read but change nothing.
@@ -139,12 +140,17 @@ namespace ControlPro
         }
 
         /// <summary>
+        /// A car DIP of "0" goes on to learning, which sendConfigProgramming prepared.
         /// Non-Dordevia devices and Dordevia devices on the universal route go to the mapping tab.
         /// Other Dordevia devices open the button-mapping view directly.
         /// </summary>
         private void SuccessfulProgButtonNext_Click(object sender, RoutedEventArgs e)
         {
-            if (!isDordevia)
+            if (webCarDIP == "0")
+            {
+                LearnSW.IsSelected = true;
+            }
+            else if (!isDordevia)
             {
                 CustomizeButtonsMapping.IsSelected = true;
             }

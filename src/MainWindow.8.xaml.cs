@@ -589,14 +589,20 @@ namespace ControlPro
                         sb = null;
                     }
 
-                    // "DIPS" shows the switch settings. "Computer" only asks for the device when
-                    // it is not connected. Any other mode does nothing further.
+                    // "DIPS" shows the switch settings. "Computer" asks for the device when it is
+                    // not connected, and otherwise shows the completed page, whose Back returns
+                    // to the wiring. Any other mode does nothing further.
                     if (deviceProgrammingMode == "DIPS")
                         ShowDipsPage();
                     else if (deviceProgrammingMode == "Computer")
                     {
                         if (!(SwiCpx.isConnected()))
                             CustomMsg1.Show1((string)Application.Current.Resources["Message_connectyourdevice"], (string)Application.Current.Resources["txt_OK"], this);
+                        else
+                        {
+                            finalflag = "wiring";
+                            CompletedProgramming.IsSelected = true;
+                        }
                     }
                 }
                 else

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace ControlPro
 {
@@ -27,20 +26,15 @@ namespace ControlPro
         }
 
         /// <summary>
-        /// Prints the screen each flag picks: the DIP screen, the installation screen, the default
-        /// installation screen.
+        /// Prints the default wiring diagram page through the browser's own print command, which
+        /// shows the print dialog; a WPF visual print would leave the browser blank.
         /// </summary>
         private void showPrintDialog(bool dipScreen, bool installationScreen, bool defaultInstallationScreen)
         {
             try
             {
-                var pd = new PrintDialog();
-                if (dipScreen)
-                    pd.PrintVisual(DIPScreenGrid, "DIP switches printing");
-                if (installationScreen)
-                    pd.PrintVisual(InstallationGrid, "Wiring diagram printing");
                 if (defaultInstallationScreen)
-                    pd.PrintVisual(DefInstallationGrid, "Default wiring diagram printing");
+                    ((dynamic)DefInstallationWeb.Document).execCommand("Print", true, null);
             }
             catch (Exception ex)
             {
