@@ -687,14 +687,14 @@ namespace ControlPro
             manufacturer = Properties.Settings.Default.manufacturer;
             if (manufacturer == "dordevia") // MUST BE TYPED ALL LOWERCASE!!!!
             {
-                globalWebPage = "http://services.example/controlpro_eu/webservices_prod/controlpro.php?client=pc&message=";
-                globalWebPagedir = "http://services.example/controlpro_eu/webservices_prod/";
+                globalWebPage = Properties.Settings.Default.webService + "controlpro_eu/webservices_prod/controlpro.php?client=pc&message=";
+                globalWebPagedir = Properties.Settings.Default.webService + "controlpro_eu/webservices_prod/";
                 isDordevia = true;
             }
             else
             {
-                globalWebPage = "http://services.example/controlpro/webservices_prod/controlpro.php?client=pc&message=";
-                globalWebPagedir = "http://services.example/controlpro/webservices_prod/";
+                globalWebPage = Properties.Settings.Default.webService + "controlpro/webservices_prod/controlpro.php?client=pc&message=";
+                globalWebPagedir = Properties.Settings.Default.webService + "controlpro/webservices_prod/";
                 isDordevia = false;
             }
 
