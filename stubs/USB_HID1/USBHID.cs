@@ -84,7 +84,6 @@ namespace USB_HID1
                     case 0xF1:
                         Unit.flash.Clear();
                         Unit.firmwareInFlash = false;
-                        reply[2] = 0;
                         break;
                     case 0xF2:
                         Unit.flash.Add(data.Skip(2).Take(data[1]).ToArray());
@@ -153,7 +152,6 @@ namespace USB_HID1
                     {
                         Unit.learnedSlots++;
                         report[4] = 0x01;
-                        report[6] = 0x00;
                     }
                     else
                     {
