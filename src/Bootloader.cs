@@ -31,7 +31,7 @@ namespace ControlPro
         List<BootloaderDevice> deviceList;
         List<BootloaderUpdateDevice> workerList;
         byte[] recMsgBuf;
-        UInt16 recMsgCount = (UInt16)0;
+        volatile UInt16 recMsgCount = (UInt16)0;
         BackgroundWorker bgWorker;
 
         private USB_HID1.USBHID usbConn;
@@ -206,15 +206,17 @@ namespace ControlPro
         }
 
         /// <summary>
-        /// Runs after update() returns. The result comes from lastError, not from e. The device is
-        /// restarted only on success and only if runAfterUpdate was requested. The callback runs
-        /// last, after MainWindow.flashCompletedResult is set.
+        /// Runs after update() returns or throws, and closes the file updateDevice opened. The
+        /// result comes from lastError, and an exception from update() is a failure whatever
+        /// lastError holds. The device is restarted only on success and only if runAfterUpdate was
+        /// requested. The callback runs last, after MainWindow.flashCompletedResult is set.
         /// </summary>
         private void flashCompleted(Object sender, RunWorkerCompletedEventArgs e)
         {
             int devNum;
             int status;
 
+            this.fileStream.Close();
 
             devNum = 0;
             status = lastError;
@@ -222,7 +224,7 @@ namespace ControlPro
 
             Console.WriteLine("Dev " + devNum + " done. Status " + status);
 
-            if (status != 0)
+            if (status != 0 || e.Error != null)
             {            
                 Console.WriteLine("FlashComplete: Failed");
                 MainWindow.flashCompletedResult = false;
@@ -354,7 +356,7 @@ namespace ControlPro
         /// <summary>
         /// The frame is [type, length, payload]. For example, type 0xF2 with 40 bytes of payload is
         /// a 42-byte write. The length is cast to a byte. Type 0x00 writes nothing, so success
-        /// stays false and no reply is awaited.
+        /// stays false and no reply is awaited. A reply that does not come in time also gives false.
         /// </summary>
         private bool sendReceive(int outMsgType, byte[] outMsg, int outLength, byte[] returnData)
         {
@@ -380,7 +382,7 @@ namespace ControlPro
                 byte[] holder = Enumerable.Repeat((byte)0, 64).ToArray();
                                 
                 // Busy-waits until ReceiveThread leaves 0. A timeout (0xFF) leaves returnData
-                // unchanged.
+                // unchanged and the exchange counts as failed.
                 do
                 {
                     // Wait for the receive thread
@@ -393,6 +395,8 @@ namespace ControlPro
                         returnData[i] = this.recMsgBuf[i];
                     }
                 }
+                else
+                    success = false;
             }
             return success;
         }

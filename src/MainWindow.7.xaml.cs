@@ -122,6 +122,8 @@ namespace ControlPro
                     userManualWeb.Visibility = Visibility.Hidden;
                     string newest = globalWebPage + "techdocs&language=" + AppLanguage;
                     userManualWeb.Navigate(globalWebPage + "techdocs&language=" + AppLanguage);
+                    // Attached once: the removal undoes the attachment of an earlier click.
+                    userManualWeb.Navigated -= new NavigatedEventHandler(userManualWeb_Navigated);
                     userManualWeb.Navigated += new NavigatedEventHandler(userManualWeb_Navigated);
                 }
                 else

@@ -83,6 +83,7 @@ namespace ControlPro
                 // registration is kept.
                 notificationHandle = RegisterDeviceNotification(windowHandle, devBroadcastDeviceinterfaceBuffer,
                     0);
+                Marshal.FreeHGlobal(devBroadcastDeviceinterfaceBuffer);
             }
 
             // Unregister receiving usb events
@@ -333,12 +334,12 @@ namespace ControlPro
             {
                 //download the file and store to local drive
                 String directory = Environment.CurrentDirectory + "\\UpdateFiles\\" + product + "\\" + release ;
-                // IndexOf finds the first occurrence of release, so cleanPath1 is the path from
-                // there to the end. With product "A" and release "r1" it is just "r1", a relative
-                // path resolved against the current directory. If release is empty, IndexOf
-                // returns 0 and cleanPath1 is the whole directory path.
+                // IndexOf finds the first occurrence of release, and the file is named after the
+                // path from there to the end, inside directory. With product "A" and release "r1"
+                // it is directory\r1. If release is empty, IndexOf returns 0 and cleanPath1 is the
+                // directory itself, which the download cannot write.
                 var index1 = directory.IndexOf(release);
-                var cleanPath1 = directory.Substring(index1);
+                var cleanPath1 = Path.Combine(directory, directory.Substring(index1));
                 
                 if (!System.IO.Directory.Exists(directory))
                 {

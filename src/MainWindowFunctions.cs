@@ -33,9 +33,9 @@ namespace ControlPro
             try
             {
 
-                WebClient wb = new WebClient();
-                string s = wb.DownloadString(globalWebPage + "devicelist&manufacturer=" + manufacturer + "&language=" + AppLanguage);
-                wb.Dispose();
+                string s;
+                using (WebClient wb = new WebClient())
+                    s = wb.DownloadString(globalWebPage + "devicelist&manufacturer=" + manufacturer + "&language=" + AppLanguage);
 
                 if (!string.IsNullOrWhiteSpace(s))
                 {
@@ -169,6 +169,9 @@ namespace ControlPro
                             checkForUpdate(false, false);
                         }
 
+                        // checkForUpdate has enabled the window again; the wait cursor set above
+                        // is put back here.
+                        this.Cursor = Cursors.Arrow;
                         CheckForUpdate.IsSelected = true;
                         return;
                     }
@@ -186,8 +189,8 @@ namespace ControlPro
                     Console.WriteLine("Update setfirmwarePath = " + setfirmwarePath);
 
                     // A path containing \files anywhere, in any case, is left as it is; otherwise
-                    // \Files is appended.
-                    if (!setfirmwarePath.ToLower().Contains("\\files"))
+                    // \Files is appended. No setting leaves it null for the check below.
+                    if (setfirmwarePath != null && !setfirmwarePath.ToLower().Contains("\\files"))
                         setfirmwarePath = getFirmwareDirectory() + "\\Files";
 
                     Console.WriteLine("Now Update setfirmwarePath = " + setfirmwarePath);
@@ -207,8 +210,8 @@ namespace ControlPro
                         filePath = ofd.FileName;
                         string[] fileInfo = GetFileInfo(filePath);
                         // Slot 3 is the third comma field of the decoded header; only "2" is
-                        // accepted as a firmware file.
-                        if (fileInfo[3] != "2")
+                        // accepted as a firmware file, and a file without the header is not one.
+                        if (fileInfo == null || fileInfo[3] != "2")
                         {
                             CustomMsg1.Show1((string)Application.Current.Resources["Warning_notaFirmwareFile"], (string)Application.Current.Resources["txt_OK"], this);
                             MainMenuClick("menu_Firmwarebtn");
@@ -369,6 +372,7 @@ namespace ControlPro
             }
             else
             {
+                fileData.Close();
                 return null;
             }
 
@@ -572,8 +576,8 @@ namespace ControlPro
                 //Start our update process
                 //--------------------------------------
                 Console.WriteLine("Starting overall update process");
-                startUpdate(startType);
                 mainWindow.IsEnabled = false;
+                startUpdate(startType);
             }
             catch (Exception e)
             {
@@ -695,11 +699,15 @@ namespace ControlPro
             }
 
             // File.Exists returns false for a null or empty path, so a step whose file name was
-            // never set also ends here. The chain then stops without changing nextUpdateStep.
+            // never set also ends here. The chain then stops without changing nextUpdateStep, and
+            // the update is over: the window and cursor are given back.
             if (!File.Exists(updateFile))
             {
                 Console.WriteLine("startUpdate: filename null");
                 CustomMsg1.Show1((string)Application.Current.Resources["Error_filenotfound"], (string)Application.Current.Resources["txt_OK"], this);
+                UpdateControlPRO = false;
+                mainWindow.IsEnabled = true;
+                this.Cursor = Cursors.Arrow;
                 return;
             }
 
@@ -816,10 +824,9 @@ namespace ControlPro
                     Value = ""
                 });
 
-                WebClient wb = new WebClient();
-
-
-                string s = wb.DownloadString(globalWebPage + "radioreplacementparts&language=" + AppLanguage);
+                string s;
+                using (WebClient wb = new WebClient())
+                    s = wb.DownloadString(globalWebPage + "radioreplacementparts&language=" + AppLanguage);
 
                 if (!string.IsNullOrWhiteSpace(s))
                 {
@@ -945,13 +952,13 @@ namespace ControlPro
             cb_Make.SelectedIndex = 0;
 
             //get a temp list
-            list.Clear();
+            list = new List<String>();
             list.Add((string)Application.Current.Resources["txt_Model"]);
             cb_Model.ItemsSource = list;
             cb_Model.SelectedIndex = 0;
 
             //get a temp list
-            list.Clear();
+            list = new List<String>();
             list.Add((string)Application.Current.Resources["txt_Year"]);
             cb_Year.ItemsSource = list;
             cb_Year.SelectedIndex = 0;
@@ -960,13 +967,13 @@ namespace ControlPro
             //get a temp list
             if (isDordevia)
             {
-                list.Clear();
+                list = new List<String>();
                 list.Add((string)Application.Current.Resources["txt_Mark"]);
                 cb_Mark.ItemsSource = list;
                 cb_Mark.SelectedIndex = 0;
             }
 
-            list.Clear();
+            list = new List<String>();
             list.Add((string)Application.Current.Resources["txt_Option"]);
             cb_Option.ItemsSource = list;
             cb_Option.SelectedIndex = 0;
