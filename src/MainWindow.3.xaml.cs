@@ -732,10 +732,9 @@ namespace ControlPro
                     if (comboboxItem.SelectedIndex != 0)
                     {
                         position = comboboxItem.SelectedIndex;
-                        // SelectedIndex is the key, so two boxes on the same function make Add
-                        // throw ArgumentException. Entries added before that stay in the
-                        // dictionary, and no count is returned.
-                        a.Add(position, comboboxItem.Name);
+                        // SelectedIndex is the key and a function has one slot, so of two boxes
+                        // on the same function the later one keeps it.
+                        a[position] = comboboxItem.Name;
                         radioButtonCount++;
                     }
                 }

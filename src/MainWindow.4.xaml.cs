@@ -205,6 +205,8 @@ namespace ControlPro
 		}
 
 		private void RemappingTable(SortedDictionary<int, string> comboboxDict, string car, string radio, ref byte[] functionTable, ref byte[] pressTable){
+			// A failure below gives the caller back the tables it passed in.
+			byte[] givenFunctionTable = functionTable, givenPressTable = pressTable;
 			try{
 
 				if (!CheckForInternetConnection(globalWebPage + "onlinesupport")) return;
@@ -251,10 +253,9 @@ namespace ControlPro
 						if (comboboxDict.ContainsKey(i)){
 							string currentButtonName = comboboxDict[i];
 							var table = MappingFunc(currentButtonName);
-							if (table != null){
+							// A button missing from the car list is left unassigned.
+							if (table != null && arrCarMap.Contains(table[0])){
 
-								// A button missing from the car list falls back to entry 0 of the
-								// mapping.
 								var index = 0;
 								//compare number index for index with car button array
 								if (arrCarMap.Contains(table[0])){
@@ -278,6 +279,10 @@ namespace ControlPro
 								pressTable[i] = Convert.ToByte(table[1]);
 								mappedIndex = i;
 							}
+							else{
+								functionTable[i] = 0xFE;
+								pressTable[i] = 0xFE;
+							}
 						}
 						else{
 							functionTable[i] = 0xFE;
@@ -298,6 +303,8 @@ namespace ControlPro
 				pressTable[0] = Convert.ToByte(mappedIndex);
 			}
 			catch (Exception){
+				functionTable = givenFunctionTable;
+				pressTable = givenPressTable;
 				CustomMsg1.Show1((string)Application.Current.Resources["Warning_ErrorWithButtonMappingTable"],
 				(string)Application.Current.Resources["txt_OK"], this);
 			}
@@ -372,11 +379,13 @@ namespace ControlPro
 						var index = Array.FindIndex(arrRadioFunction, x => x == rFunc);
 						// Each radio function goes into the slot of its own 1-based position, so
 						// position 4 fills slot 5 with code 5 and press 0; a function at position
-						// 15 or beyond would index past the 16-byte tables and throw.
+						// 15 or beyond has no slot in the 16-byte tables and is left out.
 						mappedIndex = index + 1; //skipping the zero
 
-						table1[mappedIndex] = Convert.ToByte(mappedIndex);
-						table2[mappedIndex] = 0x00;
+						if (mappedIndex < table1.Length){
+							table1[mappedIndex] = Convert.ToByte(mappedIndex);
+							table2[mappedIndex] = 0x00;
+						}
 					}
 				}
 

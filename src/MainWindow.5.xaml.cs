@@ -75,11 +75,10 @@ namespace ControlPro {
 			if(CheckForInternetConnection(globalWebPage + "mappingtable" + "&cardipset=" + car +
 				"&radiodipset=" + radio + "&language=" + AppLanguage)) {
 				
-				WebClient client = new WebClient();
-        		string text = client.DownloadString(globalWebPage + "mappingtable" + "&cardipset=" + car +
-        			"&radiodipset=" + radio + "&radio=" + radiomake1 + "&language=" + AppLanguage);
-        		
-        		client.Dispose();
+				string text;
+				using (WebClient client = new WebClient())
+        			text = client.DownloadString(globalWebPage + "mappingtable" + "&cardipset=" + car +
+        				"&radiodipset=" + radio + "&radio=" + radiomake1 + "&language=" + AppLanguage);
         		
 	    		JavaScriptSerializer serializer = new JavaScriptSerializer();
 	    		var stuff = serializer.Deserialize<Dictionary<string, object>>(text);
@@ -135,11 +134,10 @@ namespace ControlPro {
 	           	
 			    if(CheckForInternetConnection(globalWebPage + "radiofunctions" + "&radiodipset=" + radio + "&language=" + AppLanguage)) {
 				
-				WebClient client2 = new WebClient();
-        		string testing = client2.DownloadString(globalWebPage + "radiofunctions" + "&radiodipset=" + radio +
-        			"&radio=" + radiomake2 + "&language=" + AppLanguage);
-        		
-        		client2.Dispose();
+				string testing;
+				using (WebClient client2 = new WebClient())
+        			testing = client2.DownloadString(globalWebPage + "radiofunctions" + "&radiodipset=" + radio +
+        				"&radio=" + radiomake2 + "&language=" + AppLanguage);
         		
         		if (testing != null){
 		    		JavaScriptSerializer serializer2 = new JavaScriptSerializer();

@@ -80,17 +80,17 @@ namespace ControlPro
                 cb_Model.ItemsSource = comboList;
                 cb_Model.SelectedIndex = 0;
 
-                comboList.Clear();
+                comboList = new List<string>();
                 comboList.Add((string)Application.Current.Resources["txt_Year"]);
                 cb_Year.ItemsSource = comboList;
                 cb_Year.SelectedIndex = 0;
 
-                comboList.Clear();
+                comboList = new List<string>();
                 comboList.Add((string)Application.Current.Resources["txt_Mark"]);
                 cb_Mark.ItemsSource = comboList;
                 cb_Mark.SelectedIndex = 0;
 
-                comboList.Clear();
+                comboList = new List<string>();
                 comboList.Add((string)Application.Current.Resources["txt_Option"]);
                 cb_Option.ItemsSource = comboList;
                 cb_Option.SelectedIndex = 0;
@@ -454,10 +454,11 @@ namespace ControlPro
                 {
                     
                     //Instantiate a new WebClient
-                    WebClient Client = new WebClient();
-                    webCarData = Client.DownloadString(globalWebPage + "cars&language=" + AppLanguage);
-                    webRadioData = Client.DownloadString(globalWebPage + "radios&language=" + AppLanguage);
-                    Client.Dispose();
+                    using (WebClient Client = new WebClient())
+                    {
+                        webCarData = Client.DownloadString(globalWebPage + "cars&language=" + AppLanguage);
+                        webRadioData = Client.DownloadString(globalWebPage + "radios&language=" + AppLanguage);
+                    }
                 }
 
                 if (webRadioData != null)
@@ -499,16 +500,19 @@ namespace ControlPro
             {
                 bool go = false;
 
+                // As on the vehicle screen, a box left on its placeholder (index 0, or the Option
+                // text) is not filled out; the replacement-part route leaves the vehicle boxes on
+                // their placeholders.
                 if (isDordevia)
                 {
-                    // Dordevia also requires a mark. Placeholder entries are not null, so they pass
-                    // this check.
-                    if (cb_Mark.SelectedItem != null && cb_Make.SelectedItem != null && cb_Model.SelectedItem != null && cb_Year.SelectedItem != null && cb_Radio.SelectedItem != null && cb_Option.SelectedItem != null)
+                    // Dordevia also requires a mark.
+                    if (cb_Mark.SelectedItem != null && cb_Make.SelectedIndex > 0 && cb_Model.SelectedIndex > 0 && cb_Year.SelectedIndex > 0 && cb_Radio.SelectedIndex > 0 && cb_Option.SelectedItem != null && cb_Option.SelectedItem.ToString() != (string)Application.Current.Resources["txt_Option"])
                         go = true;
                 }
                 else
                 {
-                    if (cb_Make.SelectedItem != null && cb_Model.SelectedItem != null && cb_Year.SelectedItem != null && cb_Radio.SelectedItem != null && cb_Option.SelectedItem != null)
+                    if (cb_Make.SelectedItem != null && cb_Model.SelectedItem != null && cb_Year.SelectedItem != null && cb_Radio.SelectedIndex > 0 && cb_Option.SelectedItem != null
+                        && (useRadioPartConfig || (cb_Make.SelectedIndex > 0 && cb_Model.SelectedIndex > 0 && cb_Year.SelectedIndex > 0 && cb_Option.SelectedItem.ToString() != (string)Application.Current.Resources["txt_Option"])))
                         go = true;
                 }
 
@@ -519,6 +523,7 @@ namespace ControlPro
                     year1 = cb_Year.SelectedItem.ToString();
                     radiomake1 = cb_Radio.SelectedItem.ToString();
                     option1 = cb_Option.SelectedItem.ToString();
+                    mark1 = isDordevia ? cb_Mark.SelectedItem.ToString() : "";
                     string veh = (string)Application.Current.Resources["txt_Vehicle"] + ": " + year1 + "  " + make1 + "  " + model1;
 
                     if (isDordevia)
@@ -633,10 +638,9 @@ namespace ControlPro
                     string carURL = globalWebPage + "cp2uni_partnames&client=pc&color=blue&make=" + make2 + "&model=" + model2 + "&year=" + year2 + "&mark=" + mark2 + "&option=" + option2 + "&language=" + AppLanguage;
                    
                     //Instantiate a new WebClient
-                  WebClient Client1 = new WebClient();
                     // Download the Web resource and save it into a string.
-                    strReturn = Client1.DownloadString(carURL);
-                    Client1.Dispose();
+                    using (WebClient Client1 = new WebClient())
+                        strReturn = Client1.DownloadString(carURL);
                 }
                 // A blank reply leaves the default object as returned.
                 if (!string.IsNullOrWhiteSpace(strReturn))

@@ -158,6 +158,7 @@ namespace ControlPro {
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                CustomMsg1.Show1((string)System.Windows.Application.Current.Resources["Warning_ServerNotAvailable"], (string)System.Windows.Application.Current.Resources["txt_OK"], this);
             }
         }
 
@@ -188,9 +189,8 @@ namespace ControlPro {
             //if server is succesfully running then get values from server
             if (CheckForInternetConnection(data_string))
             {
-                System.Net.WebClient client = new System.Net.WebClient();
-                webConfigData = client.DownloadString(data_string);
-                client.Dispose();
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                    webConfigData = client.DownloadString(data_string);
                 var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
 
                 // The reply must be a JSON object with the keys "car dipset" and "radio dipset". A
@@ -215,7 +215,7 @@ namespace ControlPro {
             if (!isDordevia)
                 data_string = globalWebPage + "dipset&year=" + year2 + "&make=" + make2 + "&model=" + model2 + "&radio=" + manualModeRadio + "&option=" + option2 + "&mark=" + mark2 + "&language=" + AppLanguage;
             else
-                data_string = globalWebPage + "dipset&year=" + year2 + "&make=" + make2 + "&model=" + model2 + "&radio=" + radiomake2 + "&option=" + option2 + "&product=" + getProductLabel() + "&language=" + AppLanguage + "&radioreplacement=" + radioReplacementPart + "&client=pc&appversion=" + buildNumber;
+                data_string = globalWebPage + "dipset&year=" + year2 + "&make=" + make2 + "&model=" + model2 + "&radio=" + radiomake2 + "&option=" + option2 + "&product=" + getProductLabel() + "&language=" + AppLanguage + "&radioreplacement=" + HttpUtility.UrlEncode(radioReplacementPart) + "&client=pc&appversion=" + buildNumber;
 
             //if server is succesfully running then get values from server
             if (CheckForInternetConnection(data_string))
@@ -303,7 +303,8 @@ namespace ControlPro {
             }
             else if (deviceProgramming == (string)System.Windows.Application.Current.Resources["Device1"] || getProductLabel() == (string)System.Windows.Application.Current.Resources["Device1"] || currentDeviceName == (string)System.Windows.Application.Current.Resources["Device1"])
             {
-                if ((cb_Radio.SelectedIndex != 0 && !((string.IsNullOrWhiteSpace(cb_RadioReplacementPart.SelectedValue.ToString()) || cb_RadioReplacementPart.SelectedIndex == 0))))
+                // With no part list loaded there is no selected value, which counts as no part.
+                if ((cb_Radio.SelectedIndex != 0 && !((string.IsNullOrWhiteSpace(cb_RadioReplacementPart.SelectedValue?.ToString()) || cb_RadioReplacementPart.SelectedIndex == 0))))
                 {
                     entered = true;
                     useRadioPartConfig = true;
