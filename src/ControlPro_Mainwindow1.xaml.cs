@@ -712,6 +712,7 @@ namespace ControlPro
                 WriteToLog("Issue loading GUI: Resources folder not found in " + System.Environment.CurrentDirectory + @"\Resources");
                 MessageBox.Show((string)Application.Current.Resources["Message_issueLoadingGui"]);
                 Application.Current.Shutdown();
+                return;
             }
 
             SwiCPxBtldr = new Bootloader();
@@ -731,10 +732,11 @@ namespace ControlPro
             {
                 try
                 {
-                    System.Net.WebClient client = new System.Net.WebClient();
-                    webCarData = client.DownloadString(globalWebPage + "cars&language="+AppLanguage );
-                    webRadioData = client.DownloadString(globalWebPage + "radios&language="+AppLanguage );
-                    client.Dispose();
+                    using (System.Net.WebClient client = new System.Net.WebClient())
+                    {
+                        webCarData = client.DownloadString(globalWebPage + "cars&language="+AppLanguage );
+                        webRadioData = client.DownloadString(globalWebPage + "radios&language="+AppLanguage );
+                    }
                 }
                 catch (System.Exception)
                 {

@@ -14,7 +14,8 @@ namespace ControlPro
                 // wait cursor stays up for the whole fetch.
                 this.Cursor = System.Windows.Input.Cursors.Wait;
                 // The enabled state set here from the connection is not final: the navigation
-                // block at the end sets SendToCPButton again in both of its branches.
+                // block at the end sets SendToCPButton again in both of its branches, enabled only
+                // while the module is connected.
                 if (!this.SwiCpx.isConnected())
                 {
                     this.SendToCPButton.IsEnabled = false;
@@ -69,9 +70,9 @@ namespace ControlPro
                     // byte concatenates as its decimal text.
                     if (this.CheckForInternetConnection((((((this.globalWebPage + "carbuttons&cardipset=") + CarDIP) + "&language=") + this.AppLanguage))))
                     {
-                        System.Net.WebClient webClient = new System.Net.WebClient();
-                        string jsonRecord = webClient.DownloadString((((((this.globalWebPage + "carbuttons&cardipset=") + CarDIP) + "&language=") + this.AppLanguage)));
-                        webClient.Dispose();
+                        string jsonRecord;
+                        using (System.Net.WebClient webClient = new System.Net.WebClient())
+                            jsonRecord = webClient.DownloadString((((((this.globalWebPage + "carbuttons&cardipset=") + CarDIP) + "&language=") + this.AppLanguage)));
                         System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
                         System.Collections.Generic.Dictionary<string, object> dictionary = serializer.Deserialize<System.Collections.Generic.Dictionary<string, object>>(jsonRecord);
                         int totalElements = (int)((dynamic)dictionary["car buttons"]).Count;
@@ -153,9 +154,9 @@ namespace ControlPro
                             this.configure5ComboBox30,
                             this.configure5ComboBox31,
                             this.configure5ComboBox32});
-                        System.Net.WebClient radioClient = new System.Net.WebClient();
-                        string radio = radioClient.DownloadString((((((((this.globalWebPage + "radiofunctions&radiodipset=") + RadioDIP) + "&radio=") + this.radiomake2) + "&language=") + this.AppLanguage)));
-                        radioClient.Dispose();
+                        string radio;
+                        using (System.Net.WebClient radioClient = new System.Net.WebClient())
+                            radio = radioClient.DownloadString((((((((this.globalWebPage + "radiofunctions&radiodipset=") + RadioDIP) + "&radio=") + this.radiomake2) + "&language=") + this.AppLanguage)));
                         if (radio != null)
                         {
                             System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
@@ -342,16 +343,15 @@ namespace ControlPro
                 }
                 else
                 {
-                    // With an incomplete selection, the send button is shown and enabled whatever
-                    // the connection check at the top found, and the save button moves to the
-                    // left.
+                    // With an incomplete selection, the send button is shown, enabled while the
+                    // module is connected, and the save button moves to the left.
                     this.btnSWMappingNext.IsEnabled = false;
                     this.btnSWMappingBack.IsEnabled = false;
                     this.btnSWMappingNext.Visibility = System.Windows.Visibility.Hidden;
                     this.btnSWMappingBack.Visibility = System.Windows.Visibility.Hidden;
                     this.SaveConfigFileButton.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     this.SaveConfigFileButton.Margin = new System.Windows.Thickness(73, 0, 0, 7);
-                    this.SendToCPButton.IsEnabled = true;
+                    this.SendToCPButton.IsEnabled = this.SwiCpx.isConnected();
                     this.SendToCPButton.Visibility = System.Windows.Visibility.Visible;
                 }
             }

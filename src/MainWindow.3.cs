@@ -82,6 +82,7 @@ namespace ControlPro
             }
             catch (Exception)
             {
+                CustomMsg1.Show1((string)Application.Current.Resources["Warning_NoDataWebsite"], (string)Application.Current.Resources["txt_OK"], this);
             }
         }
 
@@ -521,8 +522,8 @@ namespace ControlPro
                         .IndexOf(Settings.Default.language);
                     if (languageIndex < 0)
                         languageIndex = 0;
-                    // Setting SelectedIndex raises SelectionChanged, which saves the language and
-                    // reloads the resources while the About screen opens.
+                    // Setting SelectedIndex raises SelectionChanged, which, for a language of the
+                    // list, saves it and reloads the resources while the About screen opens.
                     cb_aboutLanguage.SelectedIndex = languageIndex;
                 }
                 else
@@ -547,8 +548,9 @@ namespace ControlPro
 
         private void cb_aboutLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // The list is empty while it is being rebuilt in ShowAbout, so nothing is saved then.
-            if (cb_aboutLanguage.Items.Count == 0 || ReferenceEquals(cb_aboutLanguage.SelectedValue, ""))
+            // The list is empty while it is being rebuilt in ShowAbout, so nothing is saved then,
+            // and the Select prompt, whose value is empty, saves nothing either.
+            if (cb_aboutLanguage.Items.Count == 0 || ((ComboboxItem)cb_aboutLanguage.SelectedValue).Value.ToString() == "")
                 return;
             Settings.Default.language = ((ComboboxItem)cb_aboutLanguage.SelectedValue).Value.ToString();
             Settings.Default.Save();
@@ -618,11 +620,18 @@ namespace ControlPro
                 + "&client=pc&language=" + AppLanguage;
 
             string response;
-            using (WebClient client = new WebClient())
+            try
             {
-                // This is a synchronous request. Only the exact reply "Success" counts as success,
-                // and any other body shows the failure message.
-                response = client.DownloadString(requestUrl);
+                using (WebClient client = new WebClient())
+                {
+                    // This is a synchronous request. Only the exact reply "Success" counts as
+                    // success, and any other body or a failed request shows the failure message.
+                    response = client.DownloadString(requestUrl);
+                }
+            }
+            catch (WebException)
+            {
+                response = null;
             }
             SupportTicketWeb.Visibility = Visibility.Collapsed;
             if (response == "Success")
@@ -666,6 +675,8 @@ namespace ControlPro
                     ellipse4.Visibility = Visibility.Visible;
                     videoWeb.Visibility = Visibility.Collapsed;
                     videoWeb.Navigate(globalWebPage + "videos&language=" + AppLanguage);
+                    // Attached once: the removal undoes the attachment of an earlier click.
+                    videoWeb.Navigated -= videoWeb_Navigated;
                     videoWeb.Navigated += videoWeb_Navigated;
                 }
                 else

@@ -468,7 +468,10 @@ namespace ControlPro
                         SetLabel(vehiclespecific.part_list[0].partnumber);
                     }
                     else
-                        SetLabel((string)Application.Current.Resources["Device1"]);
+                    {
+                        PartNameDordevia = (string)Application.Current.Resources["Device2"];
+                        SetLabel((string)Application.Current.Resources["Device2"]);
+                    }
                 }
                 else
                     SetLabel((string)Application.Current.Resources["Device2"]);
@@ -645,9 +648,9 @@ namespace ControlPro
                     }
                     if (CheckForInternetConnection(globalWebPage + "radiofunctions&radiodipset=" + radioDIP))//is there internet?
                     {
-                        System.Net.WebClient client = new System.Net.WebClient();
-                        string data = client.DownloadString(globalWebPage + "radiofunctions&radiodipset=" + radioDIP + "&language=" + AppLanguage);
-                        client.Dispose();
+                        string data;
+                        using (System.Net.WebClient client = new System.Net.WebClient())
+                            data = client.DownloadString(globalWebPage + "radiofunctions&radiodipset=" + radioDIP + "&language=" + AppLanguage);
                         JavaScriptSerializer serializer = new JavaScriptSerializer();
                         Dictionary<string, object> d;
                         d = serializer.Deserialize<Dictionary<string, object>>(data);

@@ -24,13 +24,13 @@ namespace ControlPro // for use with Control Pro controller
                 // If the connectivity check fails, the method returns without a message and leaves
                 // every combo box as it was. The check queries its own URL, separate from the two
                 // downloads below.
-                if (!CheckForInternetConnection(globalWebPage + @"mappingtablecardipset=" + dipCar + "&radiodipset=" + dipRadio + "&radio=" + radiomake1 + "&language=" + AppLanguage))
+                if (!CheckForInternetConnection(globalWebPage + @"mappingtable&cardipset=" + dipCar + "&radiodipset=" + dipRadio + "&radio=" + radiomake1 + "&language=" + AppLanguage))
                     return;
 
                 //'Get all radio functions data from the website
-                WebClient webClient = new WebClient();
-                string funcData = webClient.DownloadString(globalWebPage + @"radiofunctions&radiodipset=" + dipRadio + "&radio=" + radiomake2 + "&language=" + AppLanguage);
-                webClient.Dispose();
+                string funcData;
+                using (WebClient webClient = new WebClient())
+                    funcData = webClient.DownloadString(globalWebPage + @"radiofunctions&radiodipset=" + dipRadio + "&radio=" + radiomake2 + "&language=" + AppLanguage);
 
                 // The response must be a JSON object. The keys are used as given, and the values
                 // are read as ArrayList below.
@@ -40,9 +40,9 @@ namespace ControlPro // for use with Control Pro controller
                 ArrayList FullRadioFuncList = (ArrayList)dictionary["radio functions"];
 
                 // Get System Generated Mapping
-                WebClient webClient_ = new WebClient();
-                string funcData_ = webClient_.DownloadString(globalWebPage + @"mappingtable&cardipset=" + dipCar + "&radiodipset=" + dipRadio + "&radio=" + radiomake1 + "&language=" + AppLanguage);
-                webClient_.Dispose();
+                string funcData_;
+                using (WebClient webClient_ = new WebClient())
+                    funcData_ = webClient_.DownloadString(globalWebPage + @"mappingtable&cardipset=" + dipCar + "&radiodipset=" + dipRadio + "&radio=" + radiomake1 + "&language=" + AppLanguage);
 
                 JavaScriptSerializer jsSerializer_ = new JavaScriptSerializer();
                 var dictionary_ = jsSerializer_.Deserialize<Dictionary<string, dynamic>>(funcData_);

@@ -115,7 +115,7 @@ namespace WebService
         private static void answerMessage(HttpListenerContext context, Dictionary<string, string> query, string baseUrl)
         {
             string message = get(query, "message");
-            if (message.StartsWith("mappingtablecardipset=") || message == "onlinesupport")
+            if (message == "onlinesupport")
             {
                 // Probes only: the program looks at the status alone.
                 sendJson(context, new Dictionary<string, object>());
